@@ -76,8 +76,9 @@ public class CenteredWrapPanel : Panel
             Thickness margin = child is FrameworkElement element ? element.Margin : default;
 
             // A row wraps only when it already has an item, so an element wider than maxWidth
-            // still gets a row of its own; with infinite width everything stays on one row.
-            if (current.Items.Count > 0 && !double.IsInfinity(maxWidth) && current.Width + size.Width > maxWidth)
+            // still gets a row of its own; with infinite width everything stays on one row. The
+            // candidate's right margin is left out, as in ContentWidth, so a measured width fits.
+            if (current.Items.Count > 0 && !double.IsInfinity(maxWidth) && current.Width + size.Width - margin.Right > maxWidth)
             {
                 rows.Add(current);
                 current = new Row();
@@ -108,9 +109,11 @@ public class CenteredWrapPanel : Panel
             // insertion order.
             Items.Add((child, Width, width));
             Width += width;
+            // The bottom margin kept is that of the item that sets the row height.
+            if (height >= Height)
+                LastBottomMargin = bottomMargin;
             Height = Math.Max(Height, height);
             LastRightMargin = rightMargin;
-            LastBottomMargin = bottomMargin;
         }
 
         /// <summary>

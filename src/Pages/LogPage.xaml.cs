@@ -8,8 +8,14 @@ public partial class LogPage : Page
     {
         InitializeComponent();
         // History is loaded and the Logger events are subscribed only once the page is loaded, so
-        // nothing arrives before InitializeComponent has created LogTextBox.
+        // nothing arrives before InitializeComponent has created LogTextBox; they are dropped on
+        // unload, so a page shown again subscribes once and a page left behind can be released.
         Loaded += (_, _) => LoadLogs();
+        Unloaded += (_, _) =>
+        {
+            Logger.LogUpdated -= OnLogUpdated;
+            Logger.LogCleared -= OnLogCleared;
+        };
     }
     private void LoadLogs()
     {
