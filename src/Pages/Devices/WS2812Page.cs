@@ -149,8 +149,7 @@ public partial class WS2812Page : Page
         for (int index = 0; index < BrightnessSegments; index++)
         {
             bool first = index == 0;
-            // Hard-coded 9 matches BrightnessSegments - 1; change both together.
-            bool last = index == 9;
+            bool last = index == BrightnessSegments - 1;
 
             Border segment = new()
             {
