@@ -44,7 +44,7 @@ public class CenteredWrapPanel : Panel
         {
             // The last row's bottom margin is dropped so the vertical centring ignores spacing
             // below the final row.
-            contentHeight -= rows[^1].LastBottomMargin;
+            contentHeight -= rows[^1].BottomMargin;
         }
 
         double y = finalSize.Height > contentHeight ? (finalSize.Height - contentHeight) / 2 : 0;
@@ -100,7 +100,7 @@ public class CenteredWrapPanel : Panel
         public double Width;
         public double Height;
         public double LastRightMargin;
-        public double LastBottomMargin;
+        public double BottomMargin;
         public readonly List<(UIElement Child, double Offset, double Width)> Items = [];
 
         public void Add(UIElement child, double width, double height, double rightMargin, double bottomMargin)
@@ -111,7 +111,7 @@ public class CenteredWrapPanel : Panel
             Width += width;
             // The bottom margin kept is that of the item that sets the row height.
             if (height >= Height)
-                LastBottomMargin = bottomMargin;
+                BottomMargin = bottomMargin;
             Height = Math.Max(Height, height);
             LastRightMargin = rightMargin;
         }
